@@ -21,7 +21,7 @@ public class CameraShake : MonoBehaviour
         if (_shakeDuration > 0)
         {
             // Z is set to -10 rather than offset, so the camera keeps that depth while shaking.
-            _viewCam.transform.localPosition = _cameraPosition + new Vector3(Random.insideUnitSphere.x * _shakeIntensity, Random.insideUnitSphere.y * _shakeIntensity, -10);
+            _viewCam.transform.localPosition = new Vector3(_cameraPosition.x + Random.insideUnitSphere.x * _shakeIntensity, _cameraPosition.y + Random.insideUnitSphere.y * _shakeIntensity, -10);
             _shakeDuration -= Time.deltaTime;
         }
         
