@@ -10,7 +10,7 @@ namespace UnityEngine
 {
     public static class Engine
     {
-        public const float FrameTime = 1f / 60;
+        internal const float FrameTime = 1f / 60;
         public static string Scene { get; private set; }
         public static bool QuitRequested { get; internal set; }
 
@@ -171,7 +171,7 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime => Engine.FrameTime;
-        public static int frameCount { get; internal set; }
+        internal static int frameCount { get; set; }
     }
 
     public enum KeyCode { None, A, C, D, S, W, Space }
