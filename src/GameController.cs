@@ -222,6 +222,8 @@ public class GameController : MonoBehaviour
         Destroy(_ghostShape);
 
         _gameOver = true;
+        // Input isn't read in the frame that ended the game, so the final score stays final.
+        _shapeActive = false;
         
         _playableDirector.playableAsset = GameOverAnimationPlayable;
         _playableDirector.Play();
@@ -276,6 +278,13 @@ public class GameController : MonoBehaviour
         var previousLocation = _activeShape.transform.position;
         _activeShape = _shapeQueue.SwapShape(_activeShape);
         _activeShape.transform.position = previousLocation;
+        if (!_gameBoard.IsValidPosition(_activeShape))
+        {
+            // If it doesn't fit there, it is swapped straight back, as a blocked rotation is undone.
+            _activeShape = _shapeQueue.SwapShape(_activeShape);
+            _activeShape.transform.position = previousLocation;
+            return;
+        }
         _ghostShape.Reset();
         
         AudioManager.Instance.PlaySwapAudio();

@@ -250,6 +250,21 @@ public class GameTests
         Assert.NotSame(next, Active);
         Tap(KeyCode.C);
         Assert.Same(first, Active);
+
+        // A turned shape walled in by blocks: the held one can't take its place, so the swap is undone.
+        Tap(KeyCode.Space);
+        Frames(50);
+        Shape walled = Active;
+        Tap(KeyCode.W);
+        var blocks = Blocks(walled);
+        Vector3 pivot = walled.transform.position;
+        Lock(Enumerable.Range(-2, 5).SelectMany(dx => Enumerable.Range(-2, 5).Select(dy => (pivot.x + dx, pivot.y + dy)))
+            .Where(c => !blocks.Contains(c)).ToArray());
+        Shape held = Engine.Find<Shape>().Single(s => s.transform.position.Equals(queue.HoldPosition.position));
+        Tap(KeyCode.C);
+        Assert.Same(walled, Active);
+        Assert.Equal(blocks, Blocks(walled));
+        Assert.Equal(queue.HoldPosition.position, held.transform.position);
     }
 
     [Fact]
@@ -298,11 +313,13 @@ public class GameTests
     public void GameOverShowsTheFinalScoreAndRestartStartsAfresh()
     {
         var game = Game();
-        for (int i = 0; i < 40 && Text("Final Score") == null; i++)
+        // Hard drop is pressed on every frame, the one that ends the game too.
+        for (int i = 0; i < 2000 && Text("Final Score") == null; i++)
         {
-            Tap(KeyCode.Space);
-            Frames(45);
+            Engine.Press(KeyCode.Space);
+            Engine.Frame();
         }
+        Engine.Release(KeyCode.Space);
         Assert.Equal(Score(), int.Parse(Text("Final Score"), NumberStyles.AllowThousands));
         Assert.False(game.BackgroundMusicObject.activeInHierarchy);
         Vector3 at = Active.transform.position;
