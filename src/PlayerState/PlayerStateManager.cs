@@ -20,7 +20,7 @@ namespace PlayerState
       // reset sets it back to 10 and drops any surplus, and at most one level is gained per call.
       _linesUntilLevelUp -= lines;
 
-      IncremementLevel();
+      IncrementLevel();
       _statsUI.UpdateUI(_playerStats);
     }
 
@@ -35,7 +35,7 @@ namespace PlayerState
       return _playerStats.Level;
     }
 
-    public void IncremementLevel()
+    public void IncrementLevel()
     {
       if (_linesUntilLevelUp <= 0)
       {
