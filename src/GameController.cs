@@ -298,10 +298,10 @@ public class GameController : MonoBehaviour
     {
         Instantiate(CloudEffect, _activeShape.transform.position, Quaternion.identity);
         var hardDropCount = 0;
-        bool canGoLower = false;
+        bool cannotGoLower = false;
         // The loop ends at the first invalid step. The shape is then moved back up and left for
         // the next gravity tick to land.
-        while (!canGoLower)
+        while (!cannotGoLower)
         {
             _activeShape.MoveDown();
             hardDropCount++;
@@ -312,7 +312,7 @@ public class GameController : MonoBehaviour
                 // = 12.
                 _playerStateManager.UpdateScore(PlayerScore.ForHardDrop(hardDropCount));
                 
-                canGoLower = true;
+                cannotGoLower = true;
                 CameraShake.Instance.StartShake(0.03f, .25f);
                 AudioManager.Instance.PlayHardDropAudio();
                 Instantiate(StarsEffect, _activeShape.transform.position, Quaternion.identity);
