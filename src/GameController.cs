@@ -82,7 +82,7 @@ public class GameController : MonoBehaviour
         _nextDropTime = _currentDropInterval;
         _nextShapeMoveTime = 0f;
         // Update does nothing for the first second after load.
-        _currentGameDelayTime = Time.time + (1f);
+        _currentGameDelayTime = Time.time + 1f;
         RestartButton.onClick.AddListener(RestartGame);
     }
 
